@@ -155,10 +155,9 @@ namespace MiviDor
             {
                 //read parameters
                 string _strConfTxt = System.IO.File.ReadAllText(_confFile);
-                // Only CR is used as the line break: LF is stripped first, so CRLF and CR files
-                // split cleanly, but a file using LF alone becomes one line and only its first
-                // character counts.
-                string[] _strConfList = _strConfTxt.Replace("\n", "").Split('\r');
+                // CR and LF are both line breaks, so CRLF, CR and LF files split alike; the empty
+                // lines a CRLF pair leaves are skipped below.
+                string[] _strConfList = _strConfTxt.Split('\r', '\n');
                 foreach (string _conflne_ in _strConfList)
                 {
                     if (_conflne_.Trim().StartsWith("#"))

@@ -64,6 +64,7 @@ namespace MiviDor.Tests
         [InlineData("Y\r\n", "N\r\n", "read-only")] // existing file not overwritten
         [InlineData("# mode\r\n\r\n  n\r\nY\r\n", null, "read/write")] // comments and blanks skipped
         [InlineData("# only comments\r\n\r\n", null, "read-only")] // default kept
+        [InlineData("# mode\nN\n", null, "read/write")] // LF-only lines split too
         public void OpenModeComesFromConfigurationFile(string conf, string template, string mode)
         {
             string dir = NewDir(true, conf, template);
