@@ -91,7 +91,7 @@ namespace MiviDor
                 //get configuration parameters
                 //read readonly mode
 
-                DWGOpenMode _crtReadOnly = getParamFromFIle(ConfName, OpenModeDefault);
+                DWGOpenMode _crtReadOnly = getParamFromFile(ConfName, OpenModeDefault);
 
                 if (_crtReadOnly == DWGOpenMode.Read_Only)
                 {
@@ -117,7 +117,7 @@ namespace MiviDor
         /// <param name="ConfFileName">configuration file name</param>
         /// <param name="OpenModeDefault">mode used when no value is found</param>
         /// <returns></returns>
-        private static DWGOpenMode getParamFromFIle(string ConfFileName, DWGOpenMode OpenModeDefault)
+        private static DWGOpenMode getParamFromFile(string ConfFileName, DWGOpenMode OpenModeDefault)
         {
             //default
             DWGOpenMode _crtIsReadOnly = OpenModeDefault;
@@ -158,17 +158,17 @@ namespace MiviDor
                 // CR and LF are both line breaks, so CRLF, CR and LF files split alike; the empty
                 // lines a CRLF pair leaves are skipped below.
                 string[] _strConfList = _strConfTxt.Split('\r', '\n');
-                foreach (string _conflne_ in _strConfList)
+                foreach (string _confLine in _strConfList)
                 {
-                    if (_conflne_.Trim().StartsWith("#"))
+                    if (_confLine.Trim().StartsWith("#"))
                     {
                         //the value is a comment
                     }
-                    else if (!string.IsNullOrWhiteSpace(_conflne_))
+                    else if (!string.IsNullOrWhiteSpace(_confLine))
                     {
                         // Case-insensitive: any value line whose first non-blank character is N or
                         // n gives read/write; every other first value line gives read-only.
-                        if (Strings.Left(_conflne_.Trim().ToUpper(), 1) == "N")
+                        if (Strings.Left(_confLine.Trim().ToUpper(), 1) == "N")
                             _crtIsReadOnly = DWGOpenMode.Read_Write;
                         else
                         {
