@@ -43,13 +43,13 @@ namespace MiviDor
             //are the arguments valid ?
             bool arg_valid = true;
 
-            //1 check Autocad running
+            //check Autocad running
             object AcadApp = null;
             try
             {
                 AcadApp = Interaction.GetObject(Class: AppName);
             }
-            catch (Exception Ex)
+            catch (Exception)
             {
                 //object not found, it will be started
                 try
@@ -142,7 +142,7 @@ namespace MiviDor
                         // the default mode.
                         _fileSystem.CopyFile(_confFileTemplate, _confFile);
                     }
-                    catch (Exception _Ex)
+                    catch (Exception)
                     {
                         //file creation impossible
                     }
